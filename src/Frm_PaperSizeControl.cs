@@ -782,10 +782,10 @@ namespace CustomPaperSize
                             customPaperInfo.pName = paperName;    // the name of the custom form
 
                             // FORM_INFO_1 sizes are in thousandths of a millimetre, so 72.2 mm
-                            // becomes 72200 and 3276.5 mm becomes 3276500. The int cast truncates
-                            // any fraction below one thousandth.
-                            customPaperInfo.Size.width = (int)(widthMm * 1000.0);   // Size of the paper, converted to micrometers
-                            customPaperInfo.Size.height = (int)(heightMm * 1000.0); // Size of the paper, converted to micrometers
+                            // becomes 72200 and 3276.5 mm becomes 3276500. Rounding keeps a float
+                            // such as 72.2 (72.19999...) from being cut to 72199.
+                            customPaperInfo.Size.width = (int)Math.Round(widthMm * 1000.0);   // Size of the paper, converted to micrometers
+                            customPaperInfo.Size.height = (int)Math.Round(heightMm * 1000.0); // Size of the paper, converted to micrometers
 
                             customPaperInfo.ImageableArea.left = 0;                      // Entire paper is printable
                             customPaperInfo.ImageableArea.right = customPaperInfo.Size.width; // Entire paper is printable
@@ -829,8 +829,9 @@ namespace CustomPaperSize
                     {
                         devMode.dmFields = DM_PAPERSIZE | DM_PAPERWIDTH | DM_PAPERLENGTH;  //setting targets 14
                         devMode.dmPaperSize = DMPAPER_USER; // 256
-                        devMode.dmPaperWidth = (short)(widthMm * 1000.0);
-                        devMode.dmPaperLength = (short)(heightMm * 1000.0);
+                        // DEVMODE counts in tenths of a millimetre: 3276.5 mm is 32765.
+                        devMode.dmPaperWidth = (short)Math.Round(widthMm * 10.0);
+                        devMode.dmPaperLength = (short)Math.Round(heightMm * 10.0);
 
                         // ResetDC applies the paper fields to this context, and DeleteDC releases
                         // it on the same path. If CreateDC returns zero, nothing is changed and no

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing.Printing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -20,6 +21,14 @@ namespace CustomPaperSize.Tests
 
         // The button that the next OK/Cancel box gets.
         private DialogResult answer = DialogResult.OK;
+
+        // Where stubs/libGDI32.so reports each ResetDC.
+        private readonly string gdiLog = Path.GetTempFileName();
+
+        public ProgramTests()
+        {
+            Environment.SetEnvironmentVariable("GDI32_STANDIN_LOG", gdiLog);
+        }
 
         private void Start(string[] args, Action<Frm_PaperSizeControl> job)
         {
@@ -129,6 +138,73 @@ namespace CustomPaperSize.Tests
                 delete.PerformClick();
                 Assert.Equal(": At least, paper size must be existed", boxes.Last());
             });
+        }
+
+        [Fact]
+        public void AddModifyReachesThePrinterWithTheSizeInTenthsOfAMillimetre()
+        {
+            Start(new string[0], form =>
+            {
+                Find<TextBox>(form, "txt_FormName").Text = "Receipt";
+                Find<TextBox>(form, "txt_FormWidth").Text = "72.2";
+                Find<TextBox>(form, "txt_FormHeight").Text = "100";
+                Find<Button>(form, "btn_AddPaper").PerformClick();
+                Assert.False(Find<Panel>(form, "pn_Wait").Visible);
+            });
+            Assert.Equal(new[] { "ResetDC Label paper 256 72.2 x 100 mm" }, File.ReadAllLines(gdiLog));
+            Assert.Single(boxes);
+        }
+
+        [Fact]
+        public void AddModifyChecksEachBoxBeforeReachingThePrinter()
+        {
+            Start(new string[0], form =>
+            {
+                var name = Find<TextBox>(form, "txt_FormName");
+                var width = Find<TextBox>(form, "txt_FormWidth");
+                var height = Find<TextBox>(form, "txt_FormHeight");
+                var add = Find<Button>(form, "btn_AddPaper");
+
+                name.Text = " "; width.Text = "60"; height.Text = "100";
+                add.PerformClick();
+                name.Text = "Receipt"; width.Text = "72.3";
+                add.PerformClick();
+                width.Text = "51"; height.Text = "3276.6";
+                add.PerformClick();
+                width.Text = "wide"; height.Text = "40";
+                add.PerformClick();
+            });
+            Assert.Equal(new[] { "ERROR: Please fill the Form Name", "ERROR: Width is out of range", "ERROR: Height is out of range" }, boxes.Skip(1).Take(3));
+            Assert.StartsWith("btn_AddPaper_Click: ", boxes[4]);
+            Assert.Empty(File.ReadAllLines(gdiLog));
+        }
+
+        [Fact]
+        public void PublicCallsReachTheNamedOrDefaultPrinter()
+        {
+            Start(new[] { "Office" }, form =>
+            {
+                Assert.Equal("216*279", form.GetPaperList("Office")["US Letter"]);
+                form.AddCustomPaperSizeToDefaultPrinter("Tape", 60, 3276.5f);
+                form.AddCustomPaperSize("Office", "Receipt", 51, 40);
+                form.DeleteCustomPaperSize("Office", "Receipt");
+            });
+            Assert.Equal(new[] { "ResetDC Label paper 256 60 x 3276.5 mm", "ResetDC Office paper 256 51 x 40 mm" }, File.ReadAllLines(gdiLog));
+            Assert.Single(boxes);
+        }
+
+        [Fact]
+        public void PrinterThatCupsDoesNotKnowListsNothingAndIsNotChanged()
+        {
+            Start(new[] { "Nowhere" }, form =>
+            {
+                Assert.Empty(Rows(form));
+                form.AddCustomPaperSize("Nowhere", "Receipt", 60, 100);
+            });
+            Assert.Equal("02: Start Paper Size 2 Nowhere", boxes[0]);
+            Assert.StartsWith("GetPaperList: ", boxes[1]);
+            Assert.Equal(2, boxes.Count);
+            Assert.Empty(File.ReadAllLines(gdiLog));
         }
     }
 }
