@@ -101,9 +101,10 @@ namespace CustomPaperSize
             public Int32 DesiredAccess;
         }
         /// <summary>
-        /// C# structs are sequential by default. The field order mirrors DEVMODE, which CreateDC
-        /// and ResetDC read by position.
+        /// The field order mirrors DEVMODE, which CreateDC and ResetDC read by position. Like those
+        /// calls it is Unicode, so each name field takes 32 characters (64 bytes).
         /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         internal struct structDevMode
         {
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
@@ -795,7 +796,7 @@ namespace CustomPaperSize
                             {
                                 StringBuilder strMsg = new StringBuilder();
                                 strMsg.AppendFormat("Failed to add the custom paper size {0} to the printer {1}, System error number: {2}",
-                                                     paperName, printerName, GetLastError());
+                                                     paperName, printerName, Marshal.GetLastWin32Error());
                                 // This exception, like the one for OpenPrinter, is caught by this
                                 // method's own handler and shown as a message. AddCustomPaperSize
                                 // therefore returns normally to its caller even on failure.
@@ -812,7 +813,7 @@ namespace CustomPaperSize
                     else
                     {
                         StringBuilder strMsg = new StringBuilder();
-                        strMsg.AppendFormat("Failed to open the {0} printer, System error number: {1}", printerName, GetLastError());
+                        strMsg.AppendFormat("Failed to open the {0} printer, System error number: {1}", printerName, Marshal.GetLastWin32Error());
                         throw new ApplicationException(strMsg.ToString());
                     }
                 }
@@ -880,7 +881,7 @@ namespace CustomPaperSize
                     else
                     {
                         StringBuilder strMsg = new StringBuilder();
-                        strMsg.AppendFormat("Failed to open the {0} printer, System error number: {1}", printerName, GetLastError());
+                        strMsg.AppendFormat("Failed to open the {0} printer, System error number: {1}", printerName, Marshal.GetLastWin32Error());
                         throw new ApplicationException(strMsg.ToString());
                     }
                 }

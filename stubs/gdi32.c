@@ -12,10 +12,10 @@
 #define DM_PAPERLENGTH 0x00000004
 #define DM_PAPERWIDTH 0x00000008
 
-/* The head of DEVMODE as Mono passes the caller's structDevMode: ANSI, 32-byte dmDeviceName.
- * Paper width and length are in tenths of a millimetre. */
+/* The head of DEVMODE as the Unicode CreateDC and ResetDC read it: a device name of 32 UTF-16
+ * characters (64 bytes). Paper width and length are in tenths of a millimetre. */
 struct devmode {
-    char dmDeviceName[32];
+    unsigned short dmDeviceName[32];
     unsigned short dmSpecVersion, dmDriverVersion, dmSize, dmDriverExtra;
     unsigned int dmFields;
     short dmOrientation, dmPaperSize, dmPaperLength, dmPaperWidth;
