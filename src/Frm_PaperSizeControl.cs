@@ -580,10 +580,10 @@ namespace CustomPaperSize
             InitializeComponent();
         }
 
-        public Frm_PaperSizeControl(string args)
+        public Frm_PaperSizeControl(string printerName)
         {          
-            // The argument is used as given for every printer call on this form.
-            NameOfPrinter = args;
+            // The printer name is used as given for every printer call on this form.
+            NameOfPrinter = printerName;
 
             StringBuilder strMsg = new StringBuilder();
             strMsg.AppendFormat("Start Paper Size 2 {0}", NameOfPrinter);
