@@ -240,20 +240,17 @@ namespace CustomPaperSize
             try
             {
                 Dictionary<string, string> list = GetPaperList(NameOfPrinter);
-                Dictionary<string, string>.KeyCollection keyColl = list.Keys;
                 // Clears the list before refilling it so rows are not duplicated. The ListView
                 // sorts rows by name because Sorting is Ascending.
                 lv_PaperSize.Items.Clear();
 
-                foreach (string s in keyColl)
+                foreach (string s in list.Keys)
                 {
-                    ListViewItem item;
                     // Splits the "width*height" string built by GetPaperList into two
                     // whole-millimetre columns.
                     string[] splWidthHeight = list[s].Split('*');
                     string[] row = { s, splWidthHeight[0], splWidthHeight[1] };
-                    item = new ListViewItem(row);
-                    lv_PaperSize.Items.Add(item);
+                    lv_PaperSize.Items.Add(new ListViewItem(row));
                 }
             }
             catch (Exception errMsg)
