@@ -201,7 +201,7 @@ namespace CustomPaperSize
 
         #endregion
 
-        #region --- Regn ---
+        #region --- Constants ---
         /// <summary>
         /// Setting dmPaperSize to this value tells the driver to take the size from dmPaperWidth
         /// and dmPaperLength.
